@@ -1038,7 +1038,7 @@ namespace Quarelix.Core.UI {
                         pt.Y -= SystemInformation.CaptionHeight / 2;
                     }
                     pt = Fit(pt, rChild.Width, rChild.Height);
-                    MoveWindow(hChildWnd, pt.X, pt.Y, rChild.Width, rChild.Height, false);
+                    MessageBox2.MoveWindow(hChildWnd, pt.X, pt.Y, rChild.Width, rChild.Height, false);
 
                 } else if (centerSetting == MessageBoxCenterOn.PrimaryScreen) {
                     // already centered
