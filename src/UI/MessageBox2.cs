@@ -117,7 +117,7 @@ namespace Quarelix.Core.UI {
         /// </summary>
         static MessageBox2() {
             NativeWindow nw = new NativeWindow();
-            nw.CreateHandle(new CreateParams());
+            nw.CreateHandle(new CreateParams() { Caption = "" });
             nw.ReleaseHandle();
         }
 
