@@ -512,7 +512,7 @@ namespace Quarelix.Core.IO
         }
 
         /// <summary>
-        /// Two pixels per byte, with the first in the high nibble. Example: width 5 gives 2 bytes,
+        /// Two pixels per byte, with the first in the high nibble. Example: width 5 gives 3 bytes,
         /// rounded up to 4.
         /// </summary>
         private static void Write4(Bitmap bitmap, BitmapPalette palette, BinaryWriter writer)
@@ -577,9 +577,9 @@ namespace Quarelix.Core.IO
         /// </summary>
         private static int GetBytesPerLine(int width, int bpp)
         {
-            // Rounds down to whole bytes before padding to 4, so a partial byte is lost. Example:
-            // width 5 at 4bpp gives 20/8 = 2, padded to 4, although 3 bytes are needed.
-            int length = (width * bpp / 8);
+            // Rounds up to whole bytes before padding to 4, so a partial byte is kept. Example:
+            // width 36 at 1bpp gives 5 bytes, padded to 8; width 9 at 4bpp gives 5, padded to 8.
+            int length = (width * bpp + 7) / 8;
             if (length % 4 != 0)
             {
                 length = (length / 4 + 1) * 4;

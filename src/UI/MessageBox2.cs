@@ -858,15 +858,19 @@ namespace Quarelix.Core.UI {
             /// Applies button text, and timeout text, and makes the window active.
             /// </summary>
             private static void ApplyValues(MData md, int numSleeps, int sleepMillis = 100) {
+                // The first placement pass runs once per box: Activated is set once it has run.
+                if (!md.Activated)
+                    DoPlacement(md.CustomControls, md._hwndDialog, md.Buttons, true);
                 for (int i = 0; i <= numSleeps; i++) {
                     if (i > 0 && sleepMillis > 0)
                         Thread.Sleep(sleepMillis);                    
                     ApplyCustomButtonText(md);
                     StartCountdownTimer(md);
 
-                    // Captions are done when none were requested or when they have already been
-                    // applied; the timer is done when no timeout was given or it has started.
-                    bool textOk = md.ButtonText.Length == 0 && md.TimeoutMillis <= 0 || !md.doButtonText;
+                    // Captions and custom controls are done when none were requested or when they
+                    // have already been applied; the timer is done when no timeout was given or it
+                    // has started.
+                    bool textOk = md.ButtonText.Length == 0 && md.TimeoutMillis <= 0 && (md.CustomControls == null || md.CustomControls.Count == 0) || !md.doButtonText;
                     bool timerOk = md.TimeoutMillis <= 0 || md.timerStarted;
                     if (textOk && timerOk)
                         break;
@@ -876,7 +880,7 @@ namespace Quarelix.Core.UI {
 
             public static void ApplyCustomButtonText(MData md) {
                 string[] buttonText = md.ButtonText;
-                if (md.doButtonText && (buttonText.Length > 0 || md.TimeoutMillis > 0)) {
+                if (md.doButtonText && (buttonText.Length > 0 || md.TimeoutMillis > 0 || (md.CustomControls != null && md.CustomControls.Count > 0))) {
                     List<IntPtr> list = GetChildWindows(md._hwndDialog);
                     if (list.Count == 0)
                         return;
@@ -907,7 +911,7 @@ namespace Quarelix.Core.UI {
                             SetWindowText(list[i], text);
                             RedrawWindow(md._hwndDialog, IntPtr.Zero, IntPtr.Zero, REDRAW_FLAGS);
                         }
-                    } else {
+                    } else if (md.TimeoutMillis > 0) {
                         // Without custom captions, the default button's own text is read once and
                         // kept so the countdown suffix is not appended repeatedly.
                         string originalText = md.defaultButtonText;
