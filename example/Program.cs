@@ -109,10 +109,8 @@ namespace Quarelix.Core.Example
                 settings.Top = r.Top;
                 settings.Width = r.Width;
                 settings.Height = r.Height;
-                if (string.IsNullOrEmpty(settings.FilePath))
-                    settings.SaveAs(SettingsBase.DefaultFilePath);
-                else
-                    settings.Save();
+                // Save goes through SaveAs, which takes DefaultFilePath while FilePath is empty.
+                settings.Save();
             };
 
             form.Show2();

@@ -47,9 +47,10 @@ namespace Quarelix.Core.UI
             int index = count - 1;
             using (InstalledFontCollection installed = new InstalledFontCollection())
             {
+                FontFamily[] installedFamilies = installed.Families;
                 for (int i = 0; i < count; i++)
                 {
-                    if (installed.Families.Any(f => string.Equals(f.Name, families[i], StringComparison.OrdinalIgnoreCase)))
+                    if (installedFamilies.Any(f => string.Equals(f.Name, families[i], StringComparison.OrdinalIgnoreCase)))
                     {
                         index = i;
                         break;

@@ -709,6 +709,10 @@ namespace Quarelix.Core.UI {
             public Control control = null;
             public string Caption = null;
 
+            public bool HasCustomControls {
+                get { return CustomControls != null && CustomControls.Count > 0; }
+            }
+
             public MData(string caption) {
                 Caption = caption;
                 _hookProc = new HookProc(MessageBoxHookProc);
@@ -763,7 +767,7 @@ namespace Quarelix.Core.UI {
             public static void StartDoubleCheckThread(MData md) {
                 // The thread is started only when there is something to apply: captions, a
                 // countdown or custom controls.
-                if (md.ButtonText.Length > 0 || md.TimeoutMillis > 0 || (md.CustomControls != null && md.CustomControls.Count > 0)) {
+                if (md.ButtonText.Length > 0 || md.TimeoutMillis > 0 || md.HasCustomControls) {
                     Thread thread = new Thread(new ParameterizedThreadStart(DoubleCheckThread));
                     thread.Name = "MessageBox2.StartDoubleCheckThread";
                     thread.Priority = ThreadPriority.Lowest;
@@ -870,7 +874,7 @@ namespace Quarelix.Core.UI {
                     // Captions and custom controls are done when none were requested or when they
                     // have already been applied; the timer is done when no timeout was given or it
                     // has started.
-                    bool textOk = md.ButtonText.Length == 0 && md.TimeoutMillis <= 0 && (md.CustomControls == null || md.CustomControls.Count == 0) || !md.doButtonText;
+                    bool textOk = md.ButtonText.Length == 0 && md.TimeoutMillis <= 0 && !md.HasCustomControls || !md.doButtonText;
                     bool timerOk = md.TimeoutMillis <= 0 || md.timerStarted;
                     if (textOk && timerOk)
                         break;
@@ -880,7 +884,7 @@ namespace Quarelix.Core.UI {
 
             public static void ApplyCustomButtonText(MData md) {
                 string[] buttonText = md.ButtonText;
-                if (md.doButtonText && (buttonText.Length > 0 || md.TimeoutMillis > 0 || (md.CustomControls != null && md.CustomControls.Count > 0))) {
+                if (md.doButtonText && (buttonText.Length > 0 || md.TimeoutMillis > 0 || md.HasCustomControls)) {
                     List<IntPtr> list = GetChildWindows(md._hwndDialog);
                     if (list.Count == 0)
                         return;
