@@ -340,7 +340,6 @@ namespace Quarelix.Core.IO
             writer.Write(img.Height * 2);
             writer.Write((short)1);
             writer.Write((short)bpp);
-            writer.Write(0);    //BI_RGB
             writer.Write(0);    //No compression -> no need for the following:
             writer.Write(0);    //biSizeImage = 0
             writer.Write(0);    //biXPelsPerMeter = 0

@@ -243,7 +243,7 @@ namespace Quarelix.Core.UI {
                 return defaultButton;
             } else if (defaultButton == MessageBoxDefaultButton.Button2) {
                 if (buttons == MessageBoxButtons.OK)
-                    return MessageBoxDefaultButton.Button1;
+                    return defaultButton = MessageBoxDefaultButton.Button1;
                 else
                     return defaultButton;
             } else {
@@ -252,7 +252,7 @@ namespace Quarelix.Core.UI {
                     case MessageBoxButtons.YesNoCancel:
                         return defaultButton;
                     default: // OK, OKCancel, YesNo and RetryCancel
-                        return MessageBoxDefaultButton.Button1;
+                        return defaultButton = MessageBoxDefaultButton.Button1;
                 }
             }
         }

@@ -159,6 +159,7 @@ namespace Quarelix.Core.UI
             if (pendingTranlateReqs.Count > 0)
             {
                 ProcessTranslateReq(pendingTranlateReqs);
+                pendingTranlateReqs.Clear();
             }
         }
 
