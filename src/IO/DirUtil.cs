@@ -61,7 +61,17 @@ namespace Quarelix.Core.IO
             String[] patterns = folder.Split(new char[] { '|', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (String s in patterns)
             {
-                GetFoldersByPatternInternal(s, throwException, folders);
+                // A folder that cannot be read, e.g. an access-protected one met by "**", ends that
+                // pattern; the folders gathered so far are kept unless throwException is set.
+                try
+                {
+                    GetFoldersByPatternInternal(s, throwException, folders);
+                }
+                catch
+                {
+                    if (throwException)
+                        throw;
+                }
             }
 
             return folders;
@@ -90,10 +100,10 @@ namespace Quarelix.Core.IO
             {
                 // get last index of separator prior to this location
                 int index = folder.LastIndexOfAny(seps, wcindex);
-                // A separator must come before the first wildcard. Root is the text before that
-                // separator and pattern is everything after it: "C:\temp\i?ages*\png" gives root
-                // "C:\temp" and pattern "i?ages*\png".
-                root = folder.Substring(0, index);
+                // Root is the text before that separator and pattern is everything after it:
+                // "C:\temp\i?ages*\png" gives root "C:\temp" and pattern "i?ages*\png". With no
+                // separator before the wildcard, the pattern is relative to the current folder.
+                root = index < 0 ? "." : folder.Substring(0, index);
                 pattern = folder.Substring(index + 1);
             }
             else
@@ -386,6 +396,10 @@ namespace Quarelix.Core.IO
                         if (subpath.EndsWith(":"))
                             subpath += "\\";
                     }
+                    // Leading separators, as in a UNC path's "\\host", are kept: Path.Combine
+                    // would drop the empty parts that stand for them.
+                    else if (subpath.Trim('\\', '/').Length == 0)
+                        subpath += Path.DirectorySeparatorChar + parts1[i];
                     else
                         subpath = Path.Combine(subpath, parts1[i]);
                 }

@@ -48,7 +48,8 @@ namespace Quarelix.Core.IO
 
         /// <summary>
         /// Returns null when src is neither a BitmapFrame nor a BitmapSource. For a BitmapFrame
-        /// every frame of its decoder goes into the icon, not just the frame passed in.
+        /// every frame of its decoder goes into the icon, not just the frame passed in; a frame
+        /// made in code has no decoder and goes in alone.
         /// </summary>
         public static System.Drawing.Icon CreateIcon(System.Windows.Media.ImageSource src, Size? size = null)
         {
@@ -56,7 +57,7 @@ namespace Quarelix.Core.IO
             if (src is System.Windows.Media.Imaging.BitmapFrame)
             {
                 BitmapFrame frame = (BitmapFrame)src;
-                foreach (BitmapFrame f in frame.Decoder.Frames)
+                foreach (BitmapFrame f in frame.Decoder == null ? new[] { frame } : (IList<BitmapFrame>)frame.Decoder.Frames)
                 {
                     list.Add(f);
                 }
@@ -107,18 +108,19 @@ namespace Quarelix.Core.IO
             BitmapPalette[] palettes = new BitmapPalette[count];
             int[] bppList = new int[count];
             // Depth falls back to 32 when the source format prints as "Default", and a frame
-            // thumbnail's format, when known, overrides the source's own format.
+            // thumbnail's format and palette, when known, override the source's own.
             for (int i = 0; i < list.Count; i++)
             {
                 BitmapSource src = list[i];
                 // Pixels are always converted to 32bpp ARGB here, so palette lookups later run on
                 // colors taken from this 32-bit copy.
-                images[i] = ToBitmap(src);
+                images[i] = ToBitmap(new FormatConvertedBitmap(src, System.Windows.Media.PixelFormats.Bgra32, null, 0));
                 bppList[i] = 32;
                 if (src.Format.ToString() != "Default")
                 {
                     bppList[i] = src.Format.BitsPerPixel;
                 }
+                palettes[i] = src.Palette;
                 if (src is System.Windows.Media.Imaging.BitmapFrame)
                 {
                     BitmapFrame frame = (BitmapFrame)src;
@@ -134,6 +136,8 @@ namespace Quarelix.Core.IO
                 }
             }
             Write(images, bppList, palettes, stream);
+            foreach (Bitmap image in images)
+                image.Dispose();
         }
 
        /// <summary>
@@ -349,15 +353,14 @@ namespace Quarelix.Core.IO
         }
 
         /// <summary>
-        /// Writes palette entries in the B, G, R, reserved order. Only palette.Colors.Count entries
-        /// are written, while the size in the entry assumes 2^bpp; a shorter palette makes the data
-        /// smaller than declared.
+        /// Writes palette entries in the B, G, R, reserved order. Exactly 2^bpp entries are written,
+        /// as the size in the entry assumes; a shorter palette is padded with black.
         /// </summary>
-        private static void WriteColorMap(BitmapPalette palette, BinaryWriter writer)
+        private static void WriteColorMap(BitmapPalette palette, BinaryWriter writer, int bpp)
         {
-            for (int i = 0; i < palette.Colors.Count; i++)
+            for (int i = 0; i < 1 << bpp; i++)
             {
-                System.Windows.Media.Color c = palette.Colors[i];
+                System.Windows.Media.Color c = i < palette.Colors.Count ? palette.Colors[i] : new System.Windows.Media.Color();
                 writer.Write(c.B);
                 writer.Write(c.G);
                 writer.Write(c.R);
@@ -371,8 +374,8 @@ namespace Quarelix.Core.IO
         /// </summary>
         private static void WriteXorBitmap(Bitmap img, BinaryWriter writer, BitmapPalette palette, int bpp)
         {
-            // Indexed depths without a palette are written as 32-bit pixels. Other depths, such as
-            // 16, write no XOR data even though the declared size counts it.
+            // Write passes only the depths that ToWrittenBPP keeps, so one writer below always
+            // matches the declared depth.
             if (bpp == 32 || (bpp <= 8 && palette == null))
                 Write32(img, writer);
             else if (bpp == 24)
@@ -586,6 +589,17 @@ namespace Quarelix.Core.IO
             return length;
         }
 
+        /// <summary>
+        /// Depths that WriteXorBitmap has no writer for, such as 16, and indexed depths without a
+        /// palette are written, and declared, as 32-bit pixels.
+        /// </summary>
+        private static int ToWrittenBPP(int bpp, BitmapPalette palette)
+        {
+            if (bpp == 24 || (palette != null && (bpp == 1 || bpp == 4 || bpp == 8)))
+                return bpp;
+            return 32;
+        }
+
         private static int GetBitmapSize(int w, int h, int bpp)
         {
             int bytesPerLine = GetBytesPerLine(w, bpp);
@@ -654,7 +668,7 @@ namespace Quarelix.Core.IO
                     images[i].Save(mStream, ImageFormat.Png);
                     pngs[i] = mStream.ToArray();
                 }
-                int bpp = bppList == null ? ToBPP(img.PixelFormat) : bppList[i];
+                int bpp = ToWrittenBPP(bppList == null ? ToBPP(img.PixelFormat) : bppList[i], palettes == null ? null : palettes[i]);
 
                 //size = size of InfoHeader + size of color table + size of XOR mask + size of AND mask
                 offset += WriteIconEntry(img, offset, writer, bpp, pngs[i]);
@@ -669,13 +683,13 @@ namespace Quarelix.Core.IO
                 else
                 {
                     Bitmap img = images[j];
-                    int bpp = bppList == null ? ToBPP(img.PixelFormat) : bppList[j];
+                    int bpp = ToWrittenBPP(bppList == null ? ToBPP(img.PixelFormat) : bppList[j], palettes == null ? null : palettes[j]);
                     WriteInfoHeader(img, writer, bpp);
                     if (palettes != null && palettes[j] != null)
                     {
                         if (bpp <= 8)
                         {
-                            WriteColorMap(palettes[j], writer);
+                            WriteColorMap(palettes[j], writer, bpp);
                         }
                     }
                     // Alpha is always taken into account, so the AND mask comes from the pixel
@@ -695,7 +709,11 @@ namespace Quarelix.Core.IO
         public static void CreateIcon(string inputHighResFilename, string outputICOFilename, System.Windows.Media.Color transparentColor, byte alpha, int[] dimensions)
         {
             //get the high resolution image
-            Bitmap highResImg = (Bitmap)System.Drawing.Image.FromFile(inputHighResFilename);
+            // Copied into a 32bpp ARGB bitmap, since SetPixel throws on indexed formats, and the
+            // file is released at once.
+            Bitmap highResImg;
+            using (System.Drawing.Image img = System.Drawing.Image.FromFile(inputHighResFilename))
+                highResImg = new Bitmap(img);
 
             for (int y = 0; y < highResImg.Height; y++)
             {
@@ -727,6 +745,9 @@ namespace Quarelix.Core.IO
             {
                 Quarelix.Core.IO.IconIO.Write(images.ToArray(), null, null, stream);
             }
+            highResImg.Dispose();
+            foreach (Bitmap image in images)
+                image.Dispose();
         }
     }
 }

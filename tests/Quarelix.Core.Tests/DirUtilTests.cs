@@ -62,6 +62,8 @@ namespace Quarelix.Core.Tests
         {
             Assert.Equal(Path.Combine("a", "b"), DirUtil.GetCommonSubpath("a/b/c.txt", "A/B/d/e", false));
             Assert.Null(DirUtil.GetCommonSubpath("x/b", "y/b", false));
+            string sep = Path.DirectorySeparatorChar.ToString();
+            Assert.Equal(sep + sep + Path.Combine("host", "share", "a"), DirUtil.GetCommonSubpath(@"\\host\share\a\x.txt", @"\\host\share\a\y", false));
             Assert.True(DirUtil.AreEqual(root + "/Images1/", root + "/images1"));
         }
     }
