@@ -88,7 +88,13 @@ namespace Quarelix.Core.UI
                 }
             }
 
-            if (startX == -1) return new Bitmap(1, 1);
+            if (startX == -1)
+            {
+                textImg.Dispose();
+                txtGfx.Dispose();
+                gfx.Dispose();
+                return new Bitmap(1, 1);
+            }
 
             for (int i = width - 1; i >= 0; i--)
             {

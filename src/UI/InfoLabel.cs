@@ -84,7 +84,9 @@ namespace Quarelix.Core.UI
 
             // Deferred until after the visibility change. It switches the anchor to top/right and
             // then restores Location so the anchor change does not move the label. Runs on every
-            // visibility change.
+            // visibility change that has a window handle to post to.
+            if (!IsHandleCreated)
+                return;
             BeginInvoke(new Action(() =>
             {
                 Point p = Location;

@@ -12,14 +12,14 @@ namespace Quarelix.Core.UI
 
         /// <summary>
         /// Returns the tight box of the drawn ink pixels, relative to the drawing origin. Results
-        /// are cached by text, rendering hint, font, draw method and flags.
+        /// are cached by text, rendering hint, font, draw method, flags and supplied rectangle.
         /// </summary>
         public static Rectangle Measure(string text, Graphics graphics, Font font, DrawMethod drawMethod = DrawMethod.Graphics, TextFormatFlags textFormatFlags = TextFormatFlags.Default, Rectangle? rect = null)
         {
             // Null or empty text returns Rectangle.Empty and is not cached.
             if (string.IsNullOrEmpty(text)) return Rectangle.Empty;
 
-            MultiKey mk = new MultiKey(text, graphics.TextRenderingHint, font, drawMethod, textFormatFlags);
+            MultiKey mk = new MultiKey(text, graphics.TextRenderingHint, font, drawMethod, textFormatFlags, rect);
             var o = ht[mk];
             if (o != null) return (Rectangle)o;
 

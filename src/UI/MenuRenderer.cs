@@ -30,6 +30,7 @@ namespace Quarelix.Core.UI
                 ht.Clear();
             }
 
+            Font font = e.TextFont;
             ToolStripMenuItem child = e.Item as ToolStripMenuItem;
             if (child != null)
             {
@@ -94,6 +95,9 @@ namespace Quarelix.Core.UI
                 }
             }
             base.OnRenderItemText(e);
+            // The smaller shortcut font is made for this paint alone.
+            if (e.TextFont != font)
+                e.TextFont.Dispose();
         }
     }
 }

@@ -903,9 +903,9 @@ namespace Quarelix.Core.UI {
 
                     if (buttonText.Length > 0) {
                         for (i = 0; i < list.Count; i++) {
-                            // Captions are matched to buttons by position; fewer captions than
-                            // buttons makes this index past the array.
-                            string text = buttonText[i];
+                            // Captions are matched to buttons by position; a button without a
+                            // caption keeps its own text.
+                            string text = i < buttonText.Length ? buttonText[i] : GetWindowTitle(list[i]);
 
                             if (md.TimeoutMillis > 0 && list[i] == md._hDefaultButton) {
                                 md.defaultButtonText = text;
@@ -948,6 +948,11 @@ namespace Quarelix.Core.UI {
 
                 timer.Elapsed += new ElapsedEventHandler(delegate(object s, ElapsedEventArgs e) {
                     Control c = md.control;
+                    // A box that the user closed before the timeout stops its countdown.
+                    if (!IsDialog(hwnd)) {
+                        timer.Dispose();
+                        return;
+                    }
                     if ((DateTime.UtcNow - utcNow).TotalMilliseconds > md.TimeoutMillis) {
                         // time is up, click the default button and close the dialog.
                         // sending a mouse down / mouse up / WM_CLOSE is a more sure way to close the dialog

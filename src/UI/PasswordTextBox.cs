@@ -42,7 +42,8 @@ namespace Quarelix.Core.UI
                 // with the password character
 
                 Size nonMonospaceSize = this.GetPreferredSize(Size.Empty);
-                this.Font = FontEx.New(FontFamily.GenericMonospace, this.Font.Size);
+                Font monoFont = FontEx.New(FontFamily.GenericMonospace, this.Font.Size);
+                this.Font = monoFont;
                 Size monoSize = this.GetPreferredSize(Size.Empty);
 
                 // Scaling by the height ratio keeps the box the same height in both modes. For
@@ -50,6 +51,7 @@ namespace Quarelix.Core.UI
                 // of 0.8.
                 float factor = 1f * nonMonospaceSize.Height / monoSize.Height;
                 this.Font = FontEx.New(FontFamily.GenericMonospace, factor * this.Font.Size);
+                monoFont.Dispose();
             }
             else
                 this.Font = null;

@@ -92,16 +92,20 @@ namespace Quarelix.Core.UI
 
                 if (tb is TextBox)
                     tb.Controls.Add(snapControl);
+                // The colours to go back to on MouseLeave start as the control's own; a colour
+                // taken from its parent stays empty, so that it keeps following the parent.
+                _backColor = snapControl.Parent != null && snapControl.BackColor == snapControl.Parent.BackColor ? Color.Empty : snapControl.BackColor;
+                _foreColor = snapControl.Parent != null && snapControl.ForeColor == snapControl.Parent.ForeColor ? Color.Empty : snapControl.ForeColor;
 
                 Action callResize = null;
                 IntPtr hwnd = IntPtr.Zero;
 
                 if (tb is TextBox)
                 {
+                    // A handle made again later, e.g. by a property change, is picked up too.
                     if (tb.IsHandleCreated)
                         hwnd = tb.Handle;
-                    else
-                        tb.HandleCreated += delegate { hwnd = tb.Handle; callResize(); };
+                    tb.HandleCreated += delegate { hwnd = tb.Handle; callResize(); };
                 }
                 else if (tb is ComboBox)
                 {
@@ -120,6 +124,7 @@ namespace Quarelix.Core.UI
                             COMBOBOXINFO cbInfo = COMBOBOXINFO.GetInfo((ComboBox)tb);
                             hwnd = cbInfo.hwndEdit;
                             SetParent(snapControl.Handle, hwnd);
+                            callResize();
                         };
 
                     // Inside the combo's edit window the snapped control is repainted only when

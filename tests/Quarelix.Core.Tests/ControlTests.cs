@@ -19,6 +19,13 @@ namespace Quarelix.Core.Tests
             Assert.NotEqual(link, label.LinkColor);
             Events.Raise(label, "OnMouseLeave", EventArgs.Empty);
             Assert.Equal(link, label.LinkColor);
+
+            // Hidden before any window handle exists.
+            using (var form = new Form())
+            {
+                form.Controls.Add(label);
+                label.Visible = false;
+            }
         }
 
         static ToolStripItemTextRenderEventArgs Draw(ToolStripRenderer renderer, ToolStripItem item, string text, Font font)
@@ -178,6 +185,14 @@ namespace Quarelix.Core.Tests
 
             textBox.Font = new Font(FontFamily.GenericSansSerif, 12);
             Assert.Equal(11f, label.Font.Size, 3);
+
+            // Colours set before snapping are kept too.
+            var own = new Label { BackColor = Color.Green, ForeColor = Color.Blue };
+            textBox.Snap(own, Color.Red, Color.Yellow);
+            Events.Raise(own, "OnMouseEnter", EventArgs.Empty);
+            Events.Raise(own, "OnMouseLeave", EventArgs.Empty);
+            Assert.Equal(Color.Green, own.BackColor);
+            Assert.Equal(Color.Blue, own.ForeColor);
         }
 
         [Fact]

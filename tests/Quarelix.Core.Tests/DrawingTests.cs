@@ -47,6 +47,11 @@ namespace Quarelix.Core.Tests
                 Assert.Equal(count, cache.Count);
                 MeasureString.Measure("Hg", g, font, DrawMethod.TextRenderer);
                 Assert.Equal(count + 1, cache.Count);
+
+                // The supplied rectangle is in the key: centred text moves right in a wider one.
+                var centre = System.Windows.Forms.TextFormatFlags.HorizontalCenter;
+                Rectangle narrow = MeasureString.Measure("Hg", g, font, DrawMethod.TextRenderer, centre, new Rectangle(0, 0, 200, 40));
+                Assert.True(MeasureString.Measure("Hg", g, font, DrawMethod.TextRenderer, centre, new Rectangle(0, 0, 400, 40)).X > narrow.X);
             }
         }
 
