@@ -376,7 +376,7 @@ namespace Quarelix.Core.IO
         {
             // Write passes only the depths that ToWrittenBPP keeps, so one writer below always
             // matches the declared depth.
-            if (bpp == 32 || (bpp <= 8 && palette == null))
+            if (bpp == 32)
                 Write32(img, writer);
             else if (bpp == 24)
                 Write24(img, writer);
